@@ -156,7 +156,7 @@ namespace WebGateTool
 
         public static X509Certificate2Collection FindCertificatesBySerialNumber(string serialNumber, bool validOnly)
         {
-            return CertLib.FindCertificates(X509FindType.FindBySerialNumber, serialNumber, validOnly);
+            return CertLib.FindCertificates(X509FindType.FindBySerialNumber, serialNumber.Replace(" ", ""), validOnly);
         }
     }
 }

@@ -113,7 +113,7 @@ namespace WebGateTool
         /// for string values and RegistryValueKind.DWord for integer values.</param>
         public static void SetValue(string path, string key, Object value, RegistryValueKind valueKind)
         {
-            string fullPath = System.IO.Path.Combine(Registry.CurrentUser.Name, path);
+            string fullPath = Registry.CurrentUser.Name + "\\" + path;
             Registry.SetValue(fullPath, key, value, valueKind);
         }
 

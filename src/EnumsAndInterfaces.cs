@@ -36,7 +36,8 @@ namespace WebGateTool
     {
         DoNotAdd,
         Once,
-        Always
+        Always,
+        SmartDetect
     }
     /// <summary>
     /// The AuthM help example lists only the first three values.
