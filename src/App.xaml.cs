@@ -37,6 +37,11 @@ namespace WebGateTool
 			{
 				ConsoleManager.Show();
 				InputParam.GetHelpStrings().ForEach( x => Console.WriteLine(x));
+				// No window opens, so the process ends here; its console closes with it, so the
+				// help stays until the user has read it.
+				Console.WriteLine("Press Enter to exit.");
+				Console.ReadLine();
+				this.Shutdown();
 				return;
 			}
 
@@ -51,6 +56,9 @@ namespace WebGateTool
 				else
 					Console.WriteLine(ex.Message);
 
+				Console.WriteLine("Press Enter to exit.");
+				Console.ReadLine();
+				this.Shutdown(1);
 				return;
 			}
 

@@ -70,6 +70,8 @@ namespace WebGateTool
 					this.GridNonInteractive.Visibility = Visibility.Visible;
 					break;
 			}
+
+			if (!App.AppInitilizing) m_data.WasModified = true;
 		}
 
 		private void CheckBox_Unhecked(object sender, RoutedEventArgs e)
