@@ -99,17 +99,17 @@ namespace WebGateTool
 
                     // An optional switch given bare, as in "/Silent", means Y. A required one must
                     // carry a value.
-                    if (TrySetValueIfEmpty("Y"))
+                    if (TrySetValueIfEmpty(ConfigurationHelper.ON))
                     {
                         return;
                     }
 
                     // Y and N match in any case, and Value keeps the case as typed.
                     if (string.IsNullOrEmpty(Value) ||
-                        (!"Y".Equals(Value, StringComparison.InvariantCultureIgnoreCase) &&
-                         !"N".Equals(Value, StringComparison.InvariantCultureIgnoreCase)))
+                        (!ConfigurationHelper.ON.Equals(Value, StringComparison.InvariantCultureIgnoreCase) &&
+                         !ConfigurationHelper.OFF.Equals(Value, StringComparison.InvariantCultureIgnoreCase)))
                     {
-                        throw new Exception($"The value of parameter \"{PropertyName}\" must be \"{"Y"}\" or \"{"N"}\".\n{GetHelpString(this)}");
+                        throw new Exception($"The value of parameter \"{PropertyName}\" must be \"{ConfigurationHelper.ON}\" or \"{ConfigurationHelper.OFF}\".\n{GetHelpString(this)}");
                     }
 
                     break;
@@ -242,7 +242,7 @@ namespace WebGateTool
         /// <summary>
         /// True only for Y in any case. N, an empty value or null give false.
         /// </summary>
-        public static explicit operator bool(InputParam param) => "Y".Equals(param.Value, StringComparison.InvariantCultureIgnoreCase);
+        public static explicit operator bool(InputParam param) => ConfigurationHelper.ON.Equals(param.Value, StringComparison.InvariantCultureIgnoreCase);
 
         public static explicit operator string(InputParam param) => param.Value;
 
