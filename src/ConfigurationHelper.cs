@@ -83,13 +83,13 @@ namespace WebGateTool
         public const string CLIENT_LOG_ALL_VALUE = "ALL";
         public const string CLIENT_LOG_STYLE_DEFAULT_VALUE = "HTML";
 
-        public const string ALM_AUTH_MODE = "IXVEVO:ALM:AuthMode";
-        public const string ALM_AUTH_USERNAME_PASSWORD = "IXVEVO:ALM:UsernamePassword";
-        public const string ALM_AUTH_CERTIFICATE = "IXVEVO:ALM:Certificate";
+        public const string ALM_AUTH_MODE = COMPANY_PREFIX + "ALM:AuthMode";
+        public const string ALM_AUTH_USERNAME_PASSWORD = COMPANY_PREFIX + "ALM:UsernamePassword";
+        public const string ALM_AUTH_CERTIFICATE = COMPANY_PREFIX + "ALM:Certificate";
 
         public const string CREDS_WEBCLIENT_MODE_PREFIX = "WebClientMode";
 
-        public const string CLIENT_CERTIFICATE = "IXVEVO:ClientCertificate";
+        public const string CLIENT_CERTIFICATE = COMPANY_PREFIX + "ClientCertificate";
         
         #region Registry Helpers
         public static void DeleteValue(string path, string key)
