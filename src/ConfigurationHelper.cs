@@ -280,7 +280,7 @@ namespace WebGateTool
 
                 if (subtract_index == OBFUSCATE_TOKEN.Length - 1)
                 {
-                    current = (int)bytes[i];
+                    current = bytes[i];
                 }
                 else
                 {
@@ -339,23 +339,23 @@ namespace WebGateTool
 
         public static bool ShouldFilterCertificates(string path)
         {
-            string subPath = System.IO.Path.Combine(path, QCCH_SETTINGS_SUBPATH);
+            string subPath = Path.Combine(path, QCCH_SETTINGS_SUBPATH);
             return GetRegBoolValue(subPath, FILTER_CERTIFICATES, defaultValue: true);
         }
 
-        public System.Net.SecurityProtocolType LoadSecurityNetworkProtocolType(string path)
+        public SecurityProtocolType LoadSecurityNetworkProtocolType(string path)
         {
-            string subPath = System.IO.Path.Combine(path, QCCH_SETTINGS_SUBPATH);
-            System.Net.SecurityProtocolType result;
+            string subPath = Path.Combine(path, QCCH_SETTINGS_SUBPATH);
+            SecurityProtocolType result;
 
             string tlsSupported = ConfigurationHelper.GetRegStrValue(subPath, ConfigurationHelper.SSL_TYPE);
 
-            if (System.Enum.TryParse<System.Net.SecurityProtocolType>(tlsSupported, ignoreCase: true, result: out result))
+            if (Enum.TryParse<SecurityProtocolType>(tlsSupported, ignoreCase: true, result: out result))
             {
                 return result;
             }
 
-            return (System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls11 | System.Net.SecurityProtocolType.Tls12);
+            return SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
         #endregion
     }
