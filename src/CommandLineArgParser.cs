@@ -42,9 +42,7 @@ namespace WebGateTool
         /// </summary>
         private static string PerformExtractParamName(string inputArg)
         {
-            var regex = m_extractParamNameRgx;
-            var match = regex.Match(inputArg);
-            return match.Value;
+            return m_extractParamNameRgx.Match(inputArg).Value;
         }
 
         /// <summary>
@@ -53,9 +51,7 @@ namespace WebGateTool
         /// </summary>
         private static string PerformExtractParamValue(string inputArg)
         {
-            var regex = m_extractParamValueRgx;
-            var match = regex.Match(inputArg);
-            return match.Value;
+            return m_extractParamValueRgx.Match(inputArg).Value;
         }
 
         private static Regex m_extractParamNameRgx = GetRegex(EXTRACT_PARAM_NAME_REGEX);
