@@ -50,8 +50,7 @@ namespace WebGateTool
                 return string.Empty;
             }
 
-            var result = string.Format("{0}", cert.Subject);
-            return result;
+            return cert.Subject;
         }
 
         public static X509Certificate PerformSelectCertificate(TextBlock tbForResult, RegistryData data)
@@ -105,7 +104,7 @@ namespace WebGateTool
 
         public static bool ShouldDisplayCertificate(X509Certificate2 certificate)
         {
-            var enhancedKeyUsage = ((X509EnhancedKeyUsageExtension)certificate.Extensions[ENHANCED_KEY_USAGE_EXTENSION_OID]);
+            var enhancedKeyUsage = (X509EnhancedKeyUsageExtension)certificate.Extensions[ENHANCED_KEY_USAGE_EXTENSION_OID];
             if (enhancedKeyUsage != null)
             {
                 if (enhancedKeyUsage.EnhancedKeyUsages[PIV_CARD_AUTHENTICATION_ENHANCED_USAGE_OID] != null)
@@ -120,7 +119,7 @@ namespace WebGateTool
             }
             else
             {
-                var keyUsage = ((X509KeyUsageExtension)certificate.Extensions[KEY_USAGE_EXTENSION_OID]);
+                var keyUsage = (X509KeyUsageExtension)certificate.Extensions[KEY_USAGE_EXTENSION_OID];
                 if (keyUsage != null)
                 {
                     if (keyUsage.KeyUsages.HasFlag(X509KeyUsageFlags.NonRepudiation | X509KeyUsageFlags.DigitalSignature))
@@ -140,8 +139,7 @@ namespace WebGateTool
             {
                 store.Open(OpenFlags.OpenExistingOnly);
 
-                var found = store.Certificates.Find(findType, findValue, validOnly);
-                return found;
+                return store.Certificates.Find(findType, findValue, validOnly);
             }
             finally
             {

@@ -100,7 +100,7 @@ namespace WebGateTool
 		private string GetDataFromCert(X509Certificate cert)
 		{
 			// Gives "" for no certificate; otherwise the subject distinguished name.
-			return cert == null ? "" : string.Format("{0}", cert.Subject);
+			return cert == null ? "" : cert.Subject;
 		}
 
 		/// <summary>
