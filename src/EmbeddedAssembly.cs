@@ -43,18 +43,16 @@ public class EmbeddedAssembly
 
             if (File.Exists(tempFile))
             {
-                {
-                    byte[] bb = File.ReadAllBytes(tempFile);
-                    string fileHash2 = BitConverter.ToString(sha1.ComputeHash(bb)).Replace("-", string.Empty);
+                byte[] bb = File.ReadAllBytes(tempFile);
+                string fileHash2 = BitConverter.ToString(sha1.ComputeHash(bb)).Replace("-", string.Empty);
 
-                    if (fileHash == fileHash2)
-                    {
-                        fileOk = true;
-                    }
-                    else
-                    {
-                        fileOk = false;
-                    }
+                if (fileHash == fileHash2)
+                {
+                    fileOk = true;
+                }
+                else
+                {
+                    fileOk = false;
                 }
             }
             else
