@@ -51,7 +51,7 @@ namespace WebGateTool
 				ConsoleManager.Show();
 				// PropertyInfo.SetValue wraps setter exceptions in TargetInvocationException, and
 				// the inner message is the meaningful one.
-				if (ex is System.Reflection.TargetInvocationException  && ex.InnerException != null)
+				if (ex is TargetInvocationException && ex.InnerException != null)
 					Console.WriteLine(ex.InnerException.Message);
 				else
 					Console.WriteLine(ex.Message);
