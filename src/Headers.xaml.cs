@@ -62,7 +62,7 @@ namespace WebGateTool
                 default:
                     cbAddBasicAuthHeader.IsChecked = null;
                     rbG1Add.Visibility = System.Windows.Visibility.Collapsed;
-                    rbG1DoNotAdd.Visibility =System.Windows.Visibility. Collapsed ;
+                    rbG1DoNotAdd.Visibility = System.Windows.Visibility.Collapsed;
                     break;
              
             }          
